@@ -19,10 +19,11 @@ namespace NginxConfigGenerator
         public Program()
         {
             // A missing file throws; a file holding only null yields null, which fails in the
-            // loops below.
+            // filter below.
             var list = JsonConvert.DeserializeObject<Service[]>(File.ReadAllText("Sources.json"));
-            CreateConfigFile(list);
-            CreateHtmlFile(list);
+            var open = list.Where(IsPortOpen).ToList();
+            CreateConfigFile(open);
+            CreateHtmlFile(open);
         }
 
         private void CreateHtmlFile(IEnumerable<Service> open)

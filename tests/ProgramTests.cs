@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -8,7 +10,7 @@ namespace NginxConfigGenerator.Tests
     public class ProgramTests
     {
         [Fact]
-        public void WritesConfigAndPageForEachService()
+        public void WritesConfigAndPageForEachOpenService()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             foreach (var file in new[] { "Base.conf", "Upstream.conf", "Server.conf", "base.html" })
@@ -16,24 +18,46 @@ namespace NginxConfigGenerator.Tests
                 File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(folder, file));
             }
 
+            var listeners = new[] { Listen(), Listen(), Listen() };
             var services = new[]
             {
-                new Service { Name = "ALPHA", Port = 8001, Path = "/a" },
-                new Service { Name = "beta", Port = 8002, Path = "/b" },
+                new Service { Name = "LOCALHOST", Port = PortOf(listeners[0]), Path = "/a" },
+                new Service { Name = "localhost", Port = PortOf(listeners[1]), Path = "/closed" },
+                new Service { Name = "localhost", Port = PortOf(listeners[2]), Path = "/b" },
             };
+            listeners[1].Stop();
             File.WriteAllText(Path.Combine(folder, "Sources.json"), JsonConvert.SerializeObject(services));
             Directory.SetCurrentDirectory(folder);
 
+            var output = new StringWriter();
+            Console.SetOut(output);
             new Program();
+            listeners[0].Stop();
+            listeners[2].Stop();
 
+            Assert.Contains($"LOCALHOST:{services[0].Port} is open", output.ToString());
+            Assert.Contains($"localhost:{services[1].Port} is closed", output.ToString());
             var config = File.ReadAllText("default.conf");
             Assert.Equal(3, config.Split("server {").Length - 1);
-            AssertInOrder(config, "upstream ALPHA {", "server ALPHA:8001;", "upstream beta {", "server beta:8002;",
-                "server_name ALPHA.*;", "proxy_pass http://ALPHA;", "server_name beta.*;", "proxy_pass http://beta;", "default_server");
-            AssertInOrder(File.ReadAllText("index.html"), "function gotoSubdomain(name, path)",
-                "<div><a href=\"/#\" onclick=\"gotoSubdomain('ALPHA','/a')\">Alpha</a></div>",
-                "<div><a href=\"/#\" onclick=\"gotoSubdomain('beta','/b')\">Beta</a></div>");
+            Assert.DoesNotContain($":{services[1].Port};", config);
+            AssertInOrder(config, "upstream LOCALHOST {", $"server LOCALHOST:{services[0].Port};", "upstream localhost {",
+                $"server localhost:{services[2].Port};", "server_name LOCALHOST.*;", "proxy_pass http://LOCALHOST;",
+                "server_name localhost.*;", "proxy_pass http://localhost;", "default_server");
+            var page = File.ReadAllText("index.html");
+            Assert.DoesNotContain("/closed", page);
+            AssertInOrder(page, "function gotoSubdomain(name, path)",
+                "<div><a href=\"/#\" onclick=\"gotoSubdomain('LOCALHOST','/a')\">Localhost</a></div>",
+                "<div><a href=\"/#\" onclick=\"gotoSubdomain('localhost','/b')\">Localhost</a></div>");
         }
+
+        private static TcpListener Listen()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            return listener;
+        }
+
+        private static int PortOf(TcpListener listener) => ((IPEndPoint)listener.LocalEndpoint).Port;
 
         private static void AssertInOrder(string text, params string[] parts)
         {
