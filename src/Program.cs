@@ -65,9 +65,9 @@ namespace NginxConfigGenerator
             }
 
             var config = File.ReadAllText("Base.conf");
-            var outPut = config.Replace("##UPSTREAM##", upstream.ToString()).Replace("##SERVER##", servers.ToString());
+            var output = config.Replace("##UPSTREAM##", upstream.ToString()).Replace("##SERVER##", servers.ToString());
 
-            File.WriteAllText("default.conf", outPut);
+            File.WriteAllText("default.conf", output);
         }
 
         private bool IsPortOpen(Service service)
